@@ -193,7 +193,7 @@ namespace Welnemex.K3000UninstallCleanUpUtility
                         }
 
                         //Write access is required due to the multiple users writing to this file. 
-                        if (createdLogFile)
+                        if (createdLogFile && Environment.OSVersion.Platform == PlatformID.Win32NT)
                         {
                             GrantFullAccessToEveryone(computedLogFile);
                         }
