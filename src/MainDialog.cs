@@ -38,6 +38,8 @@ namespace Welnemex.K3000UninstallCleanUpUtility
 		/// another run. Cancel during a run clears it again.
 		/// </summary>
 		private Boolean _cleanupProcessTriggered;
+		private Boolean _removeProgramFiles;
+		private Boolean _removeRegistrySettings;
 		private Boolean _removeUserData;
 		/// <summary>
 		/// False in dry run mode: every step still reports and logs what it would remove, but no
@@ -450,6 +452,11 @@ namespace Welnemex.K3000UninstallCleanUpUtility
 
 		private void RemoveK3000ApplicationRegistrySettings()
 		{
+			if ( !this._removeRegistrySettings )
+			{
+				return;
+			}
+
 			this._backgroundWorker.ReportProgress( 0, "Removing the K3000 application registry settings ... " );
 
 			// Opened through the 32-bit view, so on 64-bit Windows this key lands under
@@ -558,6 +565,11 @@ namespace Welnemex.K3000UninstallCleanUpUtility
 		/// </summary>
 		private void RemoveApplicationDirectoriesAndFiles()
 		{
+			if ( !this._removeProgramFiles )
+			{
+				return;
+			}
+
 			this._backgroundWorker.ReportProgress( 0, "Removing application directories and files ... " );
 
 			var targets = new HashSet<String>();
@@ -668,7 +680,9 @@ namespace Welnemex.K3000UninstallCleanUpUtility
 				
 				this._instructionsTextBox.Clear();
 				this._instructionsTextBox.ScrollBars = ScrollBars.Both;
-				// The checkbox is copied now so the worker thread never reads a UI control.
+				// The checkboxes are copied now so the worker thread never reads a UI control.
+				this._removeProgramFiles = this._removeProgramFilesCheckBox.Checked;
+				this._removeRegistrySettings = this._removeRegistrySettingsCheckBox.Checked;
 				this._removeUserData = this._removeUserDataCheckBox.Checked;
 
 				this._backgroundWorker.RunWorkerAsync();

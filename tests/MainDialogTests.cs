@@ -99,6 +99,22 @@ namespace Welnemex.K3000UninstallCleanUpUtility.Tests
 		}
 
 		[Fact]
+		public void UncheckedOptionsKeepTheProgramFilesAndRegistrySettings()
+		{
+			SeedInstallation();
+			using ( var dialog = new MainDialog() )
+			{
+				( (CheckBox) dialog.Controls["_removeProgramFilesCheckBox"] ).Checked = false;
+				( (CheckBox) dialog.Controls["_removeRegistrySettingsCheckBox"] ).Checked = false;
+				RunCleaner( dialog, false );
+			}
+
+			Assert.Null( Registry.ClassesRoot.OpenSubKey( "k3bfile" ) );
+			Assert.NotNull( Registry.LocalMachine.OpenSubKey( @"Software\DALNELIO" ) );
+			Assert.True( File.Exists( InstallDirectory + "/data.bin" ) );
+		}
+
+		[Fact]
 		public void DryRunLogsEachKeyAndDeletesNothing()
 		{
 			SeedInstallation();
@@ -198,11 +214,15 @@ namespace Welnemex.K3000UninstallCleanUpUtility.Tests
 		}
 
 		/// <summary>
-		/// Starts the worker as _okButton_Click does once the user has confirmed, then pumps events
-		/// until the run has completed.
+		/// Copies the options and starts the worker as _okButton_Click does once the user has
+		/// confirmed, then pumps events until the run has completed.
 		/// </summary>
 		private static RunWorkerCompletedEventArgs RunCleaner( MainDialog dialog, Boolean removeUserData )
 		{
+			foreach ( var option in new[] { "ProgramFiles", "RegistrySettings" } )
+			{
+				typeof( MainDialog ).GetField( "_remove" + option, BindingFlags.NonPublic | BindingFlags.Instance ).SetValue( dialog, ( (CheckBox) dialog.Controls["_remove" + option + "CheckBox"] ).Checked );
+			}
 			typeof( MainDialog ).GetField( "_removeUserData", BindingFlags.NonPublic | BindingFlags.Instance ).SetValue( dialog, removeUserData );
 			dialog.Controls["_okButton"].Enabled = false;
 			RunWorkerCompletedEventArgs completed = null;
