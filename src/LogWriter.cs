@@ -192,13 +192,13 @@ namespace Welnemex.K3000UninstallCleanUpUtility
                             createdLogFile = false;
                         }
 
+                        logStream = new StreamWriter(fsLogfile);
+
                         //Write access is required due to the multiple users writing to this file. 
                         if (createdLogFile && Environment.OSVersion.Platform == PlatformID.Win32NT)
                         {
                             GrantFullAccessToEveryone(computedLogFile);
                         }
-
-                        logStream = new StreamWriter(fsLogfile);
 
                     }
 
@@ -217,6 +217,21 @@ namespace Welnemex.K3000UninstallCleanUpUtility
             catch (IOException)
             {
                 // Do nothing
+            }
+            finally
+            {
+                // Releases the file after a failed write or grant too; disposing closes it even
+                // when its last flush fails, and that failure is ignored as above.
+                try
+                {
+                    if (logStream != null)
+                    {
+                        logStream.Dispose();
+                    }
+                }
+                catch (IOException)
+                {
+                }
             }
         }
 

@@ -182,6 +182,7 @@ namespace Welnemex.K3000UninstallCleanUpUtility
 				{
 					MainDialog.logWriter.WriteToLog(LogWriter.LogEventType.ERROR, "Directory delete delay went over limit ({0}) attempting to remove {1}", this._directoryDeleteDelays, targetDir);
 					MainDialog.logWriter.WriteToLog(LogWriter.LogEventType.ERROR, "This might be caused by FineReader fonts being held by the System.");
+					this._directoryDeleteDelays--;
 					return;
 				}
 
@@ -189,6 +190,7 @@ namespace Welnemex.K3000UninstallCleanUpUtility
 				if ( this._backgroundWorker.CancellationPending )
 				{
 					this._doWorkEventArgs.Cancel = true;
+					this._directoryDeleteDelays--;
 					return;
 				}
 				this.DeleteDirectoryRecursively( targetDir );
@@ -230,6 +232,7 @@ namespace Welnemex.K3000UninstallCleanUpUtility
 				if ( this._backgroundWorker.CancellationPending )
 				{
 					this._doWorkEventArgs.Cancel = true;
+					baseKey.Close();
 					return;
 				}
 
@@ -321,6 +324,7 @@ namespace Welnemex.K3000UninstallCleanUpUtility
 						targets.Add( path );
 					}
 				}
+				k3AppPaths.Close();
 			}
 
 			// Add the root path of the application since this could be the user defined K3000 installation directory.
@@ -410,6 +414,7 @@ namespace Welnemex.K3000UninstallCleanUpUtility
 							if ( null != installPropertyKeysRegistry )
 							{
 								var uninstallString = installPropertyKeysRegistry.GetValue("UninstallString") as String;
+								installPropertyKeysRegistry.Close();
 
 								// Check to see if the uninstall string equals the application
 								if ( null != uninstallString && !String.IsNullOrEmpty(uninstallString) )
@@ -431,8 +436,10 @@ namespace Welnemex.K3000UninstallCleanUpUtility
 								}
 							}
 						}
+						userKeys.Close();
 					}
 				}
+				userDataKeys.Close();
 			}
 			hklmBaseKey.Close();
 
@@ -495,7 +502,7 @@ namespace Welnemex.K3000UninstallCleanUpUtility
 			// after use.
 			this.RemoveKeysFromRegistryBaseKey( Registry.ClassesRoot, targetKeys );
 			var hklmBaseKey = RegistryKey.OpenBaseKey( RegistryHive.LocalMachine, RegistryView.Registry64 );
-			this.RemoveKeysFromRegistryBaseKey( hklmBaseKey, targetKeys );
+			this.RemoveKeysFromRegistryBaseKey( hklmBaseKey, Array.ConvertAll( targetKeys, key => @"Software\Classes\" + key ) );
 		}
 
 
