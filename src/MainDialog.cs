@@ -392,29 +392,29 @@ namespace Welnemex.K3000UninstallCleanUpUtility
 		/// <returns>A list of registry entries to delete.</returns>
 		private List<String> GatherK3000InstallerRegistrationEntries()
 		{
-			// Targeted values to remove with a RemoveSubKeyTree
+			// Targeted values to remove with DeleteSubKeyTree
 			// HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData\S-1-5-18\Product\{DEC5EB34-083D-47FF-B9D0-813CC4634E80}
 			// HKEY_LOCAL_MACHINE\SOFTWARE\Classes\Installer\Products
 			var keys = new List<String>();
 
 			var hklmBaseKey = RegistryKey.OpenBaseKey( RegistryHive.LocalMachine ,RegistryView.Registry64 );
-			var userDataKeys = hklmBaseKey.OpenSubKey( @"Software\Microsoft\Windows\CurrentVersion\Installer\UserData" );
-			if ( null != userDataKeys )
+			var userDataKey = hklmBaseKey.OpenSubKey( @"Software\Microsoft\Windows\CurrentVersion\Installer\UserData" );
+			if ( null != userDataKey )
 			{
 				// Scans installer data for every user SID and keeps the products whose
 				// UninstallString contains one of the known product codes, compared in upper case.
-				foreach ( var user in userDataKeys.GetSubKeyNames() )
+				foreach ( var user in userDataKey.GetSubKeyNames() )
 				{
-					var userKeys = userDataKeys.OpenSubKey( user + "\\Products" );
-					if ( null != userKeys )
+					var userProductsKey = userDataKey.OpenSubKey( user + "\\Products" );
+					if ( null != userProductsKey )
 					{
-						foreach ( var productsKeys in userKeys.GetSubKeyNames() )
+						foreach ( var productKey in userProductsKey.GetSubKeyNames() )
 						{
-							var installPropertyKeysRegistry = userKeys.OpenSubKey( productsKeys + "\\InstallProperties" );
-							if ( null != installPropertyKeysRegistry )
+							var installPropertiesKey = userProductsKey.OpenSubKey( productKey + "\\InstallProperties" );
+							if ( null != installPropertiesKey )
 							{
-								var uninstallString = installPropertyKeysRegistry.GetValue("UninstallString") as String;
-								installPropertyKeysRegistry.Close();
+								var uninstallString = installPropertiesKey.GetValue("UninstallString") as String;
+								installPropertiesKey.Close();
 
 								// Check to see if the uninstall string equals the application
 								if ( null != uninstallString && !String.IsNullOrEmpty(uninstallString) )
@@ -426,20 +426,20 @@ namespace Welnemex.K3000UninstallCleanUpUtility
 										{
 											// Makes the key path relative to HKLM, because the
 											// deletion runs against an HKLM base key.
-											keys.Add( (userKeys.Name + "\\" + productsKeys).Remove( 0, @"HKEY_LOCAL_MACHINE\".Length ) );
+											keys.Add( (userProductsKey.Name + "\\" + productKey).Remove( 0, @"HKEY_LOCAL_MACHINE\".Length ) );
 											// The same packed product name is also listed under
 											// Classes\Installer\Products, so that registration is
 											// removed with it.
-											keys.Add( String.Format( @"{0}\Classes\Installer\Products\{1}", userKeys.Name.Contains("WOW6432Node") ? "WOW6432Node" : "Software", productsKeys ) );
+											keys.Add( String.Format( @"{0}\Classes\Installer\Products\{1}", userProductsKey.Name.Contains("WOW6432Node") ? "WOW6432Node" : "Software", productKey ) );
 										}
 									}
 								}
 							}
 						}
-						userKeys.Close();
+						userProductsKey.Close();
 					}
 				}
-				userDataKeys.Close();
+				userDataKey.Close();
 			}
 			hklmBaseKey.Close();
 
